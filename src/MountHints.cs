@@ -194,10 +194,10 @@ internal static class MountHints
             else others.Add(child);
         }
 
-        // When nothing matches, the children stay in place and the caller gives up on that root.
+        // The others go even when nothing matches, so a root without a template shows none of the game's items.
+        foreach (GameObject other in others) Object.Destroy(other);
         if (template == null) return null;
 
-        foreach (GameObject other in others) Object.Destroy(other);
         // The template is renamed so it cannot share a name with the items copied from it.
         template.name = TemplateName;
         // Hidden but kept as a child of the root, so each copy lands in the same layout as the
