@@ -52,12 +52,12 @@ namespace MountRidingHints
             // as they are.
             if (!Enabled.Value)
             {
-                Log.LogInfo("MountRidingHints 1.0.0 is disabled in the config; nothing is patched.");
+                Log.LogInfo(PluginName + " " + PluginVersion + " is disabled in the config; nothing is patched.");
                 return;
             }
 
             harmony.PatchAll(Assembly.GetExecutingAssembly());
-            Log.LogInfo("MountRidingHints 1.0.0 loaded.");
+            Log.LogInfo(PluginName + " " + PluginVersion + " loaded.");
         }
 
         /// <summary>
